@@ -103,9 +103,8 @@ namespace TorvoTix
         public void SaveConfigureFileWithEncrypt()
         {
             var enctyptor = new TrippleDESDocumentEncryption(LoadDoc, "ROGManualParameter");
-            if (enctyptor.EncryptAll())
+            if (enctyptor.EncryptAllWithSave(Xmlfilepath))
             {
-                LoadDoc.Save(Xmlfilepath);
                 enctyptor.Clear();
             }
         }

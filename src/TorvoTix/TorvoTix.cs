@@ -1,7 +1,6 @@
 namespace TorvoTix
 {
     using System.Timers;
-    using TurboGearUpdater;
     using System.Diagnostics.Eventing.Reader;
     using System.Windows;
     class TorvoTix

@@ -13,12 +13,12 @@ namespace TorvoTix
         /// <summary>
         /// 目前持有的記錄檔全名
         /// </summary>
-        private string Xmlfilepath;
+        protected string Xmlfilepath;
 
         /// <summary>
         /// 已經載入的XML文件
         /// </summary>
-        private XmlDocument LoadDoc;
+        protected XmlDocument LoadDoc;
 
 
         /// <summary>
