@@ -29,7 +29,7 @@ namespace TorvoTix
                     if (regkeyBRIVERIA != null)
                     {
                         mystr = regkeyBRIVERIA.GetValue("InstalledDir", string.Empty).ToString();
-                        local.Close();
+                        regkeyBRIVERIA.Close();
                     }
                     local.Close();
                 }

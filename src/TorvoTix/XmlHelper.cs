@@ -180,7 +180,7 @@ namespace TorvoTix
                     //判定是否找到有名稱是 NodeName 的節點 ...
                     if (rootNode.ChildNodes[nodeIndex].Name == NodeName)
                     {
-                        g_SelectedElement = (XmlElement) rootNode.ChildNodes[nodeIndex];
+                        SelectedElementIndex = nodeIndex;
                         myret = nodeIndex;
                         break;
                     }
@@ -213,7 +213,7 @@ namespace TorvoTix
                 //設定新選取的節點
                 if (IsSelectElement)
                 {
-                    g_SelectedElement = createReturnElement;
+                    SelectedElementIndex = mysel;
                 }
             }
             return mysel;

@@ -500,6 +500,7 @@ namespace UpgradeTruboGear
             catch (Exception exception)
             {
                 Logger.log_info(exception.ToString(), "UpgradProcess", MethodBase.GetCurrentMethod().Name);
+                MessageBox.Show("The update of Turbo Gear Configuration File failed.\n\nPlease restart your computer.", "Turbo Gear Updater");
             }
             Logger.log_info("End - ReturnStep : " + num2, "UpgradProcess", MethodBase.GetCurrentMethod().Name);
             return num2;
