@@ -59,12 +59,12 @@ namespace UpgradeTruboGear
                     RegistryKey registryKey = baseKey.CreateSubKey(@"SOFTWARE\BRIVERIA\ROG CPU Control");
                     if (registryKey != null)
                     {
-                        object obj2 = registryKey.GetValue("TurboGearMode", 0);
-                        if (obj2 != null)
+                        object value = registryKey.GetValue("TurboGearMode", 0);
+                        if (value != null)
                         {
                             // A value that is not a DWORD makes this cast throw, and the catch
                             // leaves the result at 0.
-                            turboGearMode = (int)obj2;
+                            turboGearMode = (int)value;
                         }
                         if ((turboGearMode < 0) || (turboGearMode > 4))
                         {
@@ -96,11 +96,11 @@ namespace UpgradeTruboGear
                 IntPtr service = Advapi32.OpenService(scmHandle, serviceName, ServiceAccessRights.AllAccess);
                 if (service != IntPtr.Zero)
                 {
-                    int num2 = -1;
-                    // Here -1 is SERVICE_NO_CHANGE for the type and error control, and 2 is
-                    // SERVICE_AUTO_START. The servicebootFlag argument does not apply on this
+                    int noChange = -1;
+                    // Here -1 is SERVICE_NO_CHANGE for the type and error control, and the start
+                    // type is always AutoStart. The servicebootFlag argument does not apply on this
                     // path.
-                    dwResult = Advapi32.ChangeServiceConfig(service, num2, 2, num2, null, null, IntPtr.Zero, null, null, null, null);
+                    dwResult = Advapi32.ChangeServiceConfig(service, noChange, ServiceBootFlag.AutoStart, noChange, null, null, IntPtr.Zero, null, null, null, null);
                     Logger.log_info("Change Service Config : " + dwResult, "InstallService", MethodBase.GetCurrentMethod().Name);
                 }
                 else if (service == IntPtr.Zero)
@@ -132,7 +132,7 @@ namespace UpgradeTruboGear
         /// </summary>
         private static string ReteriveInstallPath(out string ROGVersion)
         {
-            string str = string.Empty;
+            string installDir = string.Empty;
             ROGVersion = "1.0.0";
             Logger.log_info("Begin - ", "ReteriveInstallPath", MethodBase.GetCurrentMethod().Name);
             try
@@ -143,15 +143,15 @@ namespace UpgradeTruboGear
                     RegistryKey key = baseKey.OpenSubKey(@"SOFTWARE\BRIVERIA\ROG Gaming Center", false);
                     if (key != null)
                     {
-                        object obj2 = key.GetValue("InstalledDir", string.Empty);
-                        if (obj2 != null)
+                        object value = key.GetValue("InstalledDir", string.Empty);
+                        if (value != null)
                         {
-                            str = obj2.ToString();
+                            installDir = value.ToString();
                         }
-                        obj2 = key.GetValue("DisplayVersion", ROGVersion);
-                        if (obj2 != null)
+                        value = key.GetValue("DisplayVersion", ROGVersion);
+                        if (value != null)
                         {
-                            ROGVersion = obj2.ToString();
+                            ROGVersion = value.ToString();
                         }
                         key.Close();
                     }
@@ -162,16 +162,15 @@ namespace UpgradeTruboGear
             {
                 Logger.log_info(exception.ToString(), "ReteriveInstallPath", MethodBase.GetCurrentMethod().Name);
             }
-            Logger.log_info("End - " + str, "ReteriveInstallPath", MethodBase.GetCurrentMethod().Name);
-            return str;
+            Logger.log_info("End - " + installDir, "ReteriveInstallPath", MethodBase.GetCurrentMethod().Name);
+            return installDir;
         }
 
         private static bool CheckVersion(string oldVersion, string newVersion)
         {
             Logger.log_info("Begin - ", "CheckVersion", MethodBase.GetCurrentMethod().Name);
             Regex regex = new Regex(@"[^0-9.]+");
-            bool flag = false;
-            flag = !regex.IsMatch(oldVersion);
+            bool flag = !regex.IsMatch(oldVersion);
             if (flag)
             {
                 flag = !regex.IsMatch(newVersion);
@@ -211,38 +210,38 @@ namespace UpgradeTruboGear
         private static int IsUpgradeVersion(string OldDirPath, string ConfigPath, out string oldConfigPath, out string newConfigPath, out string RequiredROGVersion)
         {
             Logger.log_info("Begin - ", "IsUpgradeVersion", MethodBase.GetCurrentMethod().Name);
-            bool flag = false;
-            bool flag2 = false;
-            int num = 0;
+            bool isOldLoaded = false;
+            bool isNewLoaded = false;
+            int upgradeState = 0;
             oldConfigPath = string.Empty;
             newConfigPath = string.Empty;
-            ROGTurboGearConfiguration configuration = new ROGTurboGearConfiguration(OldDirPath + "\\Data", true);
-            ROGTurboGearConfiguration configuration2 = new ROGTurboGearConfiguration(ConfigPath + "\\", true);
-            flag2 = configuration2.IsLoadCompleted();
-            flag = configuration.IsLoadCompleted();
+            ROGTurboGearConfiguration oldConfiguration = new ROGTurboGearConfiguration(OldDirPath + "\\Data", true);
+            ROGTurboGearConfiguration newConfiguration = new ROGTurboGearConfiguration(ConfigPath + "\\", true);
+            isNewLoaded = newConfiguration.IsLoadCompleted();
+            isOldLoaded = oldConfiguration.IsLoadCompleted();
             // Only the installed configuration's load result gates the comparison. If it failed to
             // load, 0 is returned and the upgrade goes ahead.
-            if (flag && configuration.IsLoadCompleted())
+            if (isOldLoaded)
             {
-                string configureVersion = configuration.GetConfigureVersion;
-                string str2 = configuration2.GetConfigureVersion;
-                Logger.log_info(string.Format("Ver. {0} - {1}", configureVersion, str2), "IsUpgradeVersion", MethodBase.GetCurrentMethod().Name);
-                if (configureVersion == str2)
+                string oldVersion = oldConfiguration.GetConfigureVersion;
+                string newVersion = newConfiguration.GetConfigureVersion;
+                Logger.log_info(string.Format("Ver. {0} - {1}", oldVersion, newVersion), "IsUpgradeVersion", MethodBase.GetCurrentMethod().Name);
+                if (oldVersion == newVersion)
                 {
-                    num = 1;
+                    upgradeState = 1;
                 }
-                else if (!CheckVersion(configureVersion, str2))
+                else if (!CheckVersion(oldVersion, newVersion))
                 {
-                    num = 2;
+                    upgradeState = 2;
                 }
             }
-            oldConfigPath = configuration.LoadXMLFilePath;
-            newConfigPath = configuration2.LoadXMLFilePath;
-            RequiredROGVersion = configuration2.RequiredROGGCVersion;
-            Logger.log_info("Is Load Old Conf : " + flag + " - " + oldConfigPath, "IsUpgradeVersion", MethodBase.GetCurrentMethod().Name);
-            Logger.log_info("Is Load New Conf : " + flag2 + " - " + newConfigPath, "IsUpgradeVersion", MethodBase.GetCurrentMethod().Name);
-            Logger.log_info("End - ReturnVal : " + num, "IsUpgradeVersion", MethodBase.GetCurrentMethod().Name);
-            return num;
+            oldConfigPath = oldConfiguration.LoadXMLFilePath;
+            newConfigPath = newConfiguration.LoadXMLFilePath;
+            RequiredROGVersion = newConfiguration.RequiredROGGCVersion;
+            Logger.log_info("Is Load Old Conf : " + isOldLoaded + " - " + oldConfigPath, "IsUpgradeVersion", MethodBase.GetCurrentMethod().Name);
+            Logger.log_info("Is Load New Conf : " + isNewLoaded + " - " + newConfigPath, "IsUpgradeVersion", MethodBase.GetCurrentMethod().Name);
+            Logger.log_info("End - ReturnVal : " + upgradeState, "IsUpgradeVersion", MethodBase.GetCurrentMethod().Name);
+            return upgradeState;
         }
 
         public static void SetTurboGearMode(int TurboGearMode)
@@ -339,8 +338,8 @@ namespace UpgradeTruboGear
         {
             Logger.log_info("Begin - ", "RegistryTask", MethodBase.GetCurrentMethod().Name);
             bool flag = false;
-            TaskSchedulerClass class2 = new TaskSchedulerClass("\\");
-            if (class2.Initialization())
+            TaskSchedulerClass taskScheduler = new TaskSchedulerClass("\\");
+            if (taskScheduler.Initialization())
             {
                 DOUBLE_POWER_STATUS powerStatus = DOUBLE_POWER_STATUS.DS_NOTSUPPORT;
                 DOCKING_STATUS dockingStatus;
@@ -363,21 +362,19 @@ namespace UpgradeTruboGear
                 if (flag)
                 {
                     TaskSchedulerConfigure configure = new TaskSchedulerConfigure();
-                    configure = new TaskSchedulerConfigure();
-                    class2.InitConfigure(ref configure);
+                    taskScheduler.InitConfigure(ref configure);
                     configure.TriggerId = "ROG TurboGear Message";
                     configure.DelayTime = string.Empty;
-                    configure.DelayTime = string.Empty;
                     configure.TaskName = "ROG TurboGear Message";
-                    configure.Builtin = class2.GetUserGroupIDForMultiLanguage();
+                    configure.Builtin = taskScheduler.GetUserGroupIDForMultiLanguage();
                     configure.runlevel = TASK_RUNLEVEL_TYPE.HIGHEST;
                     // The path is quoted so an install directory containing spaces still runs.
                     configure.FullPathOfExeFile = "\"" + InstallDir + "TurboGearMessage.exe\"";
                     configure.Parameter = string.Empty;
-                    flag = class2.CreateTask(ref configure);
+                    flag = taskScheduler.CreateTask(ref configure);
                     // This overwrites the task creation result, so the log reflects only the run.
-                    flag = class2.RunTask("ROG TurboGear Message");
-                    class2.CloseTask();
+                    flag = taskScheduler.RunTask("ROG TurboGear Message");
+                    taskScheduler.CloseTask();
                 }
             }
             Logger.log_info("End - bRetVal " + flag, "RegistryTask", MethodBase.GetCurrentMethod().Name);
@@ -391,51 +388,51 @@ namespace UpgradeTruboGear
         private static int UpgradProcess(string ConfigPath)
         {
             Logger.log_info("Begin - ", "UpgradProcess", MethodBase.GetCurrentMethod().Name);
-            string configureFile;
-            string systemConfigureFile;
+            string oldConfigureFile;
+            string newConfigureFile;
             string needVersion = "1.0.7";
-            int num2 = 1;
+            int step = 1;
             try
             {
-                string str2;
-                string currentVersion;
-                string installDir = ReteriveInstallPath(out str2);
+                string rogVersion;
+                string requiredVersion;
+                string installDir = ReteriveInstallPath(out rogVersion);
                 if (string.IsNullOrEmpty(installDir))
                 {
-                    return num2;
+                    return step;
                 }
-                num2++;
-                int num = IsUpgradeVersion(installDir, ConfigPath, out configureFile, out systemConfigureFile, out currentVersion);
-                if (num == 1)
+                step++;
+                int upgradeState = IsUpgradeVersion(installDir, ConfigPath, out oldConfigureFile, out newConfigureFile, out requiredVersion);
+                if (upgradeState == 1)
                 {
                     MessageBox.Show("The version of your Turbo Gear Configure File is the latest one.", "Turbo Gear Updater");
-                    return num2;
+                    return step;
                 }
-                if (num == 2)
+                if (upgradeState == 2)
                 {
                     MessageBox.Show("The version of your Turbo Gear Configure File is older than the current one.", "Turbo Gear Updater");
-                    return num2;
+                    return step;
                 }
-                Logger.log_info("Now ROG GC Version : " + str2, "UpgradProcess", MethodBase.GetCurrentMethod().Name);
-                Logger.log_info("Required ROG GC Version : " + currentVersion, "UpgradProcess", MethodBase.GetCurrentMethod().Name);
-                if ((needVersion != str2) && !CheckVersion(needVersion, str2))
+                Logger.log_info("Now ROG GC Version : " + rogVersion, "UpgradProcess", MethodBase.GetCurrentMethod().Name);
+                Logger.log_info("Required ROG GC Version : " + requiredVersion, "UpgradProcess", MethodBase.GetCurrentMethod().Name);
+                if ((needVersion != rogVersion) && !CheckVersion(needVersion, rogVersion))
                 {
                     MessageBox.Show("The version of your Turbo Configure File cannot support ROG Gaming Center which is installed on your system.", "Turbo Gear Updater");
-                    return num2;
+                    return step;
                 }
                 // The installed version must also reach the minimum named in the bundled
                 // configuration.
-                if ((currentVersion != str2) && !CheckVersion(currentVersion, str2))
+                if ((requiredVersion != rogVersion) && !CheckVersion(requiredVersion, rogVersion))
                 {
                     MessageBox.Show("The version of your Turbo Configure File cannot support ROG Gaming Center which is installed on your system.", "Turbo Gear Updater");
-                    return num2;
+                    return step;
                 }
-                num2++;
+                step++;
                 if (MessageBox.Show("You must restart your computer for the update of Turbo Gear Configuration File to take effect.\n\nDo you want to restart your computer now ?", "Turbo Gear Updater", MessageBoxButton.YesNo) == MessageBoxResult.No)
                 {
-                    return num2;
+                    return step;
                 }
-                num2++;
+                step++;
                 Logger.log_info("Close ROG Gaming Center UI", "UpgradProcess", MethodBase.GetCurrentMethod().Name);
                 // The UI is closed before the service mode is changed or files are touched.
                 Process[] processesByName = Process.GetProcessesByName("ValraRen");
@@ -446,28 +443,28 @@ namespace UpgradeTruboGear
                         processesByName[j].Kill();
                     }
                 }
-                num2++;
+                step++;
                 // When the configuration file already exists, the service must reach standard mode
                 // before the file is replaced. Otherwise the service is installed instead.
-                if (File.Exists(configureFile))
+                if (File.Exists(oldConfigureFile))
                 {
                     ForceToStandardMode();
-                    num2++;
-                    int num3 = 0;
-                    int num4 = 0;
+                    step++;
+                    int pollCount = 0;
+                    int turboGearMode = 0;
                     // Mode 1 is polled at most three times, 200 ms apart, for about 600 ms in
                     // total. The return value of ForceToStandardMode is not consulted.
-                    while ((num3 < 3) && (num4 != 1))
+                    while ((pollCount < 3) && (turboGearMode != 1))
                     {
                         Thread.Sleep(200);
-                        num4 = GetTurboGearMode();
-                        num3++;
+                        turboGearMode = GetTurboGearMode();
+                        pollCount++;
                     }
                     // The process stops here without copying or restarting.
-                    if (num4 != 1)
+                    if (turboGearMode != 1)
                     {
                         Logger.log_info("Can't change to standard mode.", "UpgradProcess", MethodBase.GetCurrentMethod().Name);
-                        return num2;
+                        return step;
                     }
                     StopValraRenService();
                 }
@@ -475,35 +472,35 @@ namespace UpgradeTruboGear
                 {
                     InstallService("ValraRenService", "ROG Gaming Center Service", Advapi32.SERVICE_WIN32_OWN_PROCESS, installDir + "ValraRenService.exe", ServiceBootFlag.AutoStart);
                     // True when the installed version is older than 2.0.2.
-                    if (CheckVersion(str2, "2.0.2"))
+                    if (CheckVersion(rogVersion, "2.0.2"))
                     {
                         RegistryTask(installDir);
                     }
                 }
-                num2++;
+                step++;
                 Logger.log_info("Copy new configure table to install path", "UpgradProcess", MethodBase.GetCurrentMethod().Name);
                 // This overwrites any existing file at the installed path.
-                File.Copy(systemConfigureFile, configureFile, true);
-                num2++;
+                File.Copy(newConfigureFile, oldConfigureFile, true);
+                step++;
                 Logger.log_info("Delete ROGTurboGearManual.xml file", "UpgradProcess", MethodBase.GetCurrentMethod().Name);
                 if (File.Exists(installDir + "Data\\ROGTurboGearManual.xml"))
                 {
                     File.Delete(installDir + "Data\\ROGTurboGearManual.xml");
                 }
-                num2++;
+                step++;
                 Logger.log_info("Restart System", "UpgradProcess", MethodBase.GetCurrentMethod().Name);
                 // -f closes running applications without prompting, and -t 0 restarts at once.
                 Process.Start(new ProcessStartInfo("shutdown", "-f -r -t 0") { CreateNoWindow = true, UseShellExecute = false });
                 // This is reached only after the shutdown process has been started.
-                num2 = 0;
+                step = 0;
             }
             catch (Exception exception)
             {
                 Logger.log_info(exception.ToString(), "UpgradProcess", MethodBase.GetCurrentMethod().Name);
                 MessageBox.Show("The update of Turbo Gear Configuration File failed.\n\nPlease restart your computer.", "Turbo Gear Updater");
             }
-            Logger.log_info("End - ReturnStep : " + num2, "UpgradProcess", MethodBase.GetCurrentMethod().Name);
-            return num2;
+            Logger.log_info("End - ReturnStep : " + step, "UpgradProcess", MethodBase.GetCurrentMethod().Name);
+            return step;
         }
     }
 }
