@@ -16,7 +16,7 @@ namespace TorvoTix
         /// <returns>Ｒｏｇ　Ｇａｍｉｎｇ　Ｃｅｎｔｅｒ的路徑</returns>
         public static string GetValraRenPath()
         {
-            var mystr = string.Empty;
+            var installedDir = string.Empty;
             try
             {
                 //Regedit ..
@@ -28,7 +28,7 @@ namespace TorvoTix
                     var regkeyBRIVERIA = local.OpenSubKey(@"SOFTWARE\BRIVERIA\ROG Gaming Center", false);
                     if (regkeyBRIVERIA != null)
                     {
-                        mystr = regkeyBRIVERIA.GetValue("InstalledDir", string.Empty).ToString();
+                        installedDir = regkeyBRIVERIA.GetValue("InstalledDir", string.Empty).ToString();
                         regkeyBRIVERIA.Close();
                     }
                     local.Close();
@@ -37,7 +37,7 @@ namespace TorvoTix
             catch (Exception)
             {
             }
-            return mystr;
+            return installedDir;
         }
 
         /// <summary>
@@ -47,9 +47,8 @@ namespace TorvoTix
         {
             try
             {
-                var CreateDataFolderPath = string.Empty;
                 //讀取ROG Turbo Gear模式組態Xml檔 路徑C:\Program Files (x86)\Asus\ROG Gaming Center\Data\     
-                CreateDataFolderPath = string.Concat(GetValraRenPath(), "Data");
+                var CreateDataFolderPath = string.Concat(GetValraRenPath(), "Data");
 
                 //如果檔案目錄不存在，則創建目錄
                 var dataFolderInfo = new DirectoryInfo(CreateDataFolderPath);
@@ -128,18 +127,18 @@ namespace TorvoTix
                 }
 
 
-                var mubuff = new ROGTurboGearConfiguration(true);
+                var configuration = new ROGTurboGearConfiguration(true);
 
                 //判定原本的ＣＰＵ　ＯＣ　Ｍｏｄｅ是否能進行複製
-                if ((mubuff.CPUModelIsMatch()) && (mubuff.SelectedOverClockMode(OverClockModeDefinition.MANUAL)))
+                if ((configuration.CPUModelIsMatch()) && (configuration.SelectedOverClockMode(OverClockModeDefinition.MANUAL)))
                 {
                     LoadDoc = new XmlDocument();
-                    XmlNode newxmlRootFile = LoadDoc.CreateElement("BRIVERIA_ROG_GAMING_CENTER");
-                    LoadDoc.AppendChild(newxmlRootFile);
-                    var impeleact = LoadDoc.ImportNode(mubuff.GetOverClockModeNode, true);
-                    newxmlRootFile.AppendChild(impeleact);
+                    XmlNode newRootNode = LoadDoc.CreateElement("BRIVERIA_ROG_GAMING_CENTER");
+                    LoadDoc.AppendChild(newRootNode);
+                    var importedNode = LoadDoc.ImportNode(configuration.GetOverClockModeNode, true);
+                    newRootNode.AppendChild(importedNode);
 
-                    g_OverClockModeNode = (XmlElement) impeleact;
+                    g_OverClockModeNode = (XmlElement) importedNode;
                     SaveConfigureFileWithEncrypt();
                     return true;
                 }
