@@ -1,8 +1,5 @@
 namespace TorvoTix
 {
-    using System.Timers;
-    using System.Diagnostics.Eventing.Reader;
-    using System.Windows;
     class TorvoTix
     {
         public TorvoTix() { }
